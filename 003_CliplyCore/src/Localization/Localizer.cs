@@ -31,7 +31,7 @@ public static class Localizer
     /// An unknown key returns the key itself instead of throwing.
     /// </summary>
     public static string T(string key) => Texts.Table.TryGetValue(key, out var pair)
-        ? (Current == AppLanguage.English ? pair.En : pair.Ko)
+        ? (Current == AppLanguage.English ? pair.English : pair.Korean)
         : key;
 
     /// <summary>

@@ -1,19 +1,5 @@
 namespace Cliply.Core.Models;
 
-public enum ThemeMode
-{
-    System,
-    Light,
-    Dark,
-}
-
-public enum LanguageMode
-{
-    System,
-    Korean,
-    English,
-}
-
 /// <summary>앱 설정.</summary>
 public sealed record AppSettings
 {
@@ -31,4 +17,7 @@ public sealed record AppSettings
     public LanguageMode Language { get; init; } = LanguageMode.System;
     /// <summary>본문 미리보기·편집 영역에 쓰는 글꼴.</summary>
     public string BodyFont { get; init; } = DefaultBodyFont;
+
+    /// <summary>첫 실행 또는 설정 파일을 읽지 못했을 때 쓰는 기본 설정.</summary>
+    public static AppSettings CreateDefault() => new();
 }

@@ -71,7 +71,7 @@ public sealed class SnippetTemplate
                     break;
                 case SystemVariableSegment system:
                     // With no resolver, or a null result, the placeholder text stays as typed.
-                    sb.Append(systemVariables?.Resolve(system.Name, system.Argument) ?? system.RawText);
+                    sb.Append(systemVariables?.Resolve(system.Name, system.Argument ?? string.Empty) ?? system.RawText);
                     break;
             }
         }
