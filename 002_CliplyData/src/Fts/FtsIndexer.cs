@@ -15,8 +15,8 @@ public static class FtsIndexer
     /// </summary>
     public const string TableName = "SnippetsFts";
 
-    /// <summary>스니펫의 인덱스 키(= SnippetId UNINDEXED 컬럼 값)를 만듭니다.</summary>
-    public static string Key(Guid id) => id.ToString("D");
+    /// <summary>스니펫의 인덱스 키(= SnippetId UNINDEXED 컬럼 값)를 만듭니다. EF Core가 Snippets.Id에 쓰는 대문자 형식과 같아야 조인됩니다.</summary>
+    public static string Key(Guid id) => id.ToString("D").ToUpperInvariant();
 
     /// <summary>스니펫의 태그를 인덱스에 넣을 공백 구분 문자열로 만듭니다.</summary>
     public static string JoinTags(Snippet snippet) =>

@@ -23,7 +23,7 @@ public sealed class JsonImportExportService(
     /// Shared by export and import. Case-insensitive property names let a hand-edited file with
     /// differently cased keys still be read.
     /// </summary>
-    private static readonly JsonSerializerOptions JsonOptions = new()
+    internal static readonly JsonSerializerOptions JsonOptions = new()
     {
         WriteIndented = true,
         PropertyNamingPolicy = JsonNamingPolicy.CamelCase,
