@@ -77,10 +77,24 @@ public partial class VariableInputWindow : Window
         }
     }
 
+    private static T? FindChild<T>(DependencyObject parent) where T : DependencyObject
+    {
+        for (var i = 0; i < VisualTreeHelper.GetChildrenCount(parent); i++)
+        {
+            var child = VisualTreeHelper.GetChild(parent, i);
+            if (child is T found)
+                return found;
+            if (FindChild<T>(child) is { } nested)
+                return nested;
+        }
+
+        return null;
+    }
+
     private void PositionOnCursorMonitor()
     {
         var dpiScale = VisualTreeHelper.GetDpi(this).DpiScaleX;
-        var (workArea, _) = ForegroundWindowHelper.GetCursorMonitor(dpiScale);
+        var (_, workArea) = ForegroundWindowHelper.GetCursorMonitor(dpiScale);
         Left = workArea.Left + (workArea.Width - Width) / 2;
         // Centred horizontally, with the top a quarter down and lifted by the shadow margin. A
         // 1920x1000 work area at the origin and a 600-wide window give Left 660 and Top 234.
