@@ -4,6 +4,7 @@ using Cliply.Core.Localization;
 using Cliply.Core.Models;
 using Cliply.Data;
 using Cliply.Data.Seed;
+using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging.Abstractions;
 
@@ -57,6 +58,33 @@ public sealed class DataTests : IDisposable
         {
             Localizer.SetLanguage(AppLanguage.Korean);
         }
+    }
+
+    [Fact]
+    public async Task A_restart_rebuilds_a_stale_index_and_refreshes_only_unedited_samples()
+    {
+        var first = await StartAsync();
+        var snippets = first.GetRequiredService<ISnippetRepository>();
+        var all = await snippets.GetAllAsync();
+        var edited = all.First(s => s.Body.Contains("PROCESSLIST"));
+        edited.Title = "My processes";
+        await snippets.SaveAsync(edited, []);
+        var untouched = all.First(s => s.Body.Contains("--no-edit"));
+
+        await using (var context = await first.GetRequiredService<IDbContextFactory<CliplyDbContext>>().CreateDbContextAsync())
+        {
+            await context.Database.ExecuteSqlAsync($"UPDATE Snippets SET Title = 'stale', Body = 'stale' WHERE Title IN ({untouched.Title}, {edited.Title})");
+            await context.Database.ExecuteSqlRawAsync("DELETE FROM SnippetsFts WHERE rowid IN (SELECT rowid FROM SnippetsFts LIMIT 3)");
+        }
+
+        var second = await StartAsync();
+        Assert.Equal(untouched.Title, (await second.GetRequiredService<ISnippetRepository>().GetAsync(untouched.Id))!.Title);
+        Assert.Equal("stale", (await second.GetRequiredService<ISnippetRepository>().GetAsync(edited.Id))!.Title);
+        await using (var context = await second.GetRequiredService<IDbContextFactory<CliplyDbContext>>().CreateDbContextAsync())
+        {
+            Assert.Equal(24, await context.Database.SqlQueryRaw<long>("SELECT COUNT(*) AS Value FROM SnippetsFts").SingleAsync());
+        }
+        Assert.Contains(untouched.Title, await FindTitlesAsync(second, "amend"));
     }
 
     [Fact]
