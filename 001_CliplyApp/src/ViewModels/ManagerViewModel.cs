@@ -340,6 +340,8 @@ public partial class ManagerViewModel : ObservableObject
             return;
         }
 
+        // Saving in the prompt rebuilds Items, so the same snippet's row is taken from the new list.
+        if (item is { Id: var id }) item = Items.FirstOrDefault(i => i.Id == id) ?? item;
         SetSelectedSilently(item);
         if (item is null)
         {

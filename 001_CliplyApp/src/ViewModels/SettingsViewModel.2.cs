@@ -37,6 +37,9 @@ public partial class SettingsViewModel : ObservableObject
 
     private HotkeyGesture _gesture;
 
+    /// <summary>Why the stored variables could not be read into the table; null once they were.</summary>
+    private Exception? _variablesLoadError;
+
     [ObservableProperty]
     private string _hotkeyText;
 
@@ -110,7 +113,8 @@ public partial class SettingsViewModel : ObservableObject
         try
         {
             // The table is cleared before reading, so reopening never duplicates rows; if reading
-            // fails, the table stays empty.
+            // fails, the table stays empty and saving leaves the stored variables as they are.
+            _variablesLoadError = null;
             GlobalVariables.Clear();
             foreach (var variable in await _globalVariables.GetAllAsync())
                 GlobalVariables.Add(new GlobalVariableRowViewModel
@@ -121,6 +125,7 @@ public partial class SettingsViewModel : ObservableObject
         }
         catch (Exception ex)
         {
+            _variablesLoadError = ex;
             _logger.LogError(ex, "전역 변수 읽기 실패");
         }
     }
@@ -185,7 +190,8 @@ public partial class SettingsViewModel : ObservableObject
         }
 
         // Registration is skipped when the gesture is unchanged, so the active combination is not
-        // registered again.
+        // registered again. A later failure registers the previous combination again.
+        var previousHotkey = _hotkeys.Current;
         if (_hotkeys.Current != _gesture && !_applier.ApplyHotkey(_gesture))
         {
             ErrorText = Localizer.T("Settings.HotkeyInUse");
@@ -215,19 +221,25 @@ public partial class SettingsViewModel : ObservableObject
         if (!_applier.ApplyStartup(updated))
         {
             ErrorText = Localizer.T("Settings.StartupFailed");
+            RestoreHotkey(previousHotkey);
             return;
         }
 
         try
         {
             // Variables are written before settings, so a failure here leaves the saved settings
-            // unchanged.
-            await _globalVariables.ReplaceAllAsync(variables);
+            // unchanged. A table that could not be read is not written, so its empty rows delete
+            // nothing; rows typed into it are reported as not saved.
+            if (_variablesLoadError is null)
+                await _globalVariables.ReplaceAllAsync(variables);
+            else if (variables.Count > 0)
+                throw _variablesLoadError;
         }
         catch (Exception ex)
         {
             _logger.LogError(ex, "전역 변수 저장 실패");
             ErrorText = Localizer.F("Settings.VariablesSaveFailed", ex.Message);
+            RestoreHotkey(previousHotkey);
             return;
         }
 
@@ -239,6 +251,7 @@ public partial class SettingsViewModel : ObservableObject
         {
             _logger.LogError(ex, "설정 저장 실패");
             ErrorText = Localizer.F("Settings.SaveFailed", ex.Message);
+            RestoreHotkey(previousHotkey);
             return;
         }
 
@@ -248,6 +261,13 @@ public partial class SettingsViewModel : ObservableObject
         // This is reached only when every step succeeded; each failure returns with ErrorText set
         // and the window open.
         CloseRequested?.Invoke();
+    }
+
+    /// <summary>Registers <paramref name="previous"/> again when a failed save had replaced it, so the active hotkey stays the saved one.</summary>
+    private void RestoreHotkey(HotkeyGesture? previous)
+    {
+        if (previous is { } gesture && _hotkeys.Current != gesture)
+            _applier.ApplyHotkey(gesture);
     }
 
     [RelayCommand]

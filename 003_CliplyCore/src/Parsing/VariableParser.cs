@@ -75,9 +75,10 @@ public static partial class VariableParser
         // "{{a:}}" gives an empty default, not null.
         var defaultValue = colon < 0 ? null : content[(colon + 1)..].Trim();
         next = close + Close.Length;
-        // RawText keeps the exact "{{...}}" so an unresolved system value can be echoed as typed.
+        // RawText keeps the exact "{{...}}" so an unresolved system value can be echoed as typed;
+        // the name is lower-cased, as the resolver expects.
         variable = isSystem
-            ? new SystemVariableSegment(name, defaultValue, text[start..next])
+            ? new SystemVariableSegment(name.ToLowerInvariant(), defaultValue, text[start..next])
             : new VariableSegment(name, defaultValue);
         return true;
     }
