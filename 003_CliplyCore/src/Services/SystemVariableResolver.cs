@@ -30,7 +30,7 @@ public sealed class SystemVariableResolver(
         string Now(string defaultFormat) => timeProvider.GetLocalNow().ToString(
             argument.Length > 0 ? argument : defaultFormat, CultureInfo.InvariantCulture);
 
-        return name.ToLowerInvariant() switch
+        return name switch
         {
             "date" => Now("yyyy-MM-dd"),
             "time" => Now("HH:mm:ss"),
