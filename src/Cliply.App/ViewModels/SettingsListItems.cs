@@ -1,9 +1,4 @@
-using System.Windows;
 using CommunityToolkit.Mvvm.ComponentModel;
-using CommunityToolkit.Mvvm.Input;
-using Cliply.App.Services;
-using Cliply.Core.Abstractions;
-using Cliply.Core.Localization;
 using Cliply.Core.Models;
 
 namespace Cliply.App.ViewModels;
