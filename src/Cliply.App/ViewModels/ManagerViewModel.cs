@@ -15,7 +15,7 @@ namespace Cliply.App.ViewModels;
 public partial class ManagerViewModel : ObservableObject
 {
     private static readonly TimeSpan SearchDebounce = TimeSpan.FromMilliseconds(150);
-    private const int SearchLimit = 1000; // 관리창은 '모든 항목' — LIMIT 50은 트레이에만
+    private const int SearchLimit = 1000; // 관리창은 '모든 항목' — LIMIT 30은 트레이에만
 
     private readonly ISnippetRepository _repository;
     private readonly ISearchService _search;
@@ -77,7 +77,7 @@ public partial class ManagerViewModel : ObservableObject
 
     [ObservableProperty] private string _searchText = string.Empty;
     [ObservableProperty] private string _title = string.Empty;
-    [ObservableProperty] private string _language = "text";
+    [ObservableProperty] private string _language = SnippetLanguages.Default;
     [ObservableProperty] private string _body = string.Empty;
     [ObservableProperty] private string _description = string.Empty;
     [ObservableProperty] private string _tagInput = string.Empty;
@@ -452,7 +452,7 @@ public partial class ManagerViewModel : ObservableObject
         {
             EditingId = null;
             Title = string.Empty;
-            Language = "text";
+            Language = SnippetLanguages.Default;
             Body = string.Empty;
             Description = string.Empty;
             IsPinned = false;
@@ -611,7 +611,7 @@ public partial class ManagerViewModel : ObservableObject
         bool IsPinned,
         IReadOnlyList<string> Tags)
     {
-        public static EditorSnapshot Empty { get; } = new(string.Empty, "text", string.Empty,
+        public static EditorSnapshot Empty { get; } = new(string.Empty, SnippetLanguages.Default, string.Empty,
             string.Empty, false, []);
 
         /// <summary>

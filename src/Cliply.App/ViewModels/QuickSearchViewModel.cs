@@ -238,7 +238,7 @@ public partial class QuickSearchViewModel : ObservableObject
     {
         try
         {
-            var snippets = await _search.SearchAsync(QueryText, 30, cancellationToken);
+            var snippets = await _search.SearchAsync(QueryText, ISearchService.DefaultLimit, cancellationToken);
             // A search cancelled mid-flight must not clear or refill Results.
             cancellationToken.ThrowIfCancellationRequested();
 

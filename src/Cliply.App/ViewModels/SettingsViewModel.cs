@@ -104,7 +104,7 @@ public partial class SettingsViewModel : ObservableObject
 
         BodyFonts = ThemeService.AvailableBodyFonts();
         // A saved font that is not in the available list falls back to Consolas.
-        _bodyFont = BodyFonts.Contains(current.BodyFont) ? current.BodyFont : "Consolas";
+        _bodyFont = BodyFonts.Contains(current.BodyFont) ? current.BodyFont : AppSettings.DefaultBodyFont;
     }
 
     /// <summary>저장된 전역 변수를 표에 읽어 넣는다. 창이 열릴 때마다 최신 값으로 맞춘다.</summary>

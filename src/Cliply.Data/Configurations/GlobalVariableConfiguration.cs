@@ -20,7 +20,7 @@ public sealed class GlobalVariableConfiguration : IEntityTypeConfiguration<Globa
         // 기본(BINARY) 대조이면 같은 이름을 대소문자만 달리한 두 행이 동시에 저장될 수 있다. NOCASE 대조로 이름을
         // 대소문자 무시 유일로 만들어, 중복 판정의 대소문자 기준을 치환 규칙과 일치시킨다.
         builder.Property(v => v.Name)
-            .HasMaxLength(100)
+            .HasMaxLength(GlobalVariable.NameMaxLength)
             .UseCollation("NOCASE");
 
         builder.Property(v => v.Value).IsRequired();

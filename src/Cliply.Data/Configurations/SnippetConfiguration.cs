@@ -16,7 +16,7 @@ public sealed class SnippetConfiguration : IEntityTypeConfiguration<Snippet>
         builder.HasKey(s => s.Id);
 
         // Title is capped at 200 characters in the schema.
-        builder.Property(s => s.Title).IsRequired().HasMaxLength(200);
+        builder.Property(s => s.Title).IsRequired().HasMaxLength(Snippet.TitleMaxLength);
         builder.Property(s => s.Body).IsRequired();
         builder.Property(s => s.Language).IsRequired().HasMaxLength(50);
 

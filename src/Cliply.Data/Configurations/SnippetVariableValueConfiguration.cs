@@ -18,7 +18,7 @@ public sealed class SnippetVariableValueConfiguration : IEntityTypeConfiguration
 
         // No NOCASE collation here, so names differing only in case are separate rows, unlike
         // GlobalVariables.
-        builder.Property(v => v.Name).IsRequired().HasMaxLength(100);
+        builder.Property(v => v.Name).IsRequired().HasMaxLength(SnippetVariableValue.NameMaxLength);
         builder.Property(v => v.LastValue).IsRequired();
 
         // 스니펫 행이 물리 삭제되면 그 값도 함께 제거합니다.

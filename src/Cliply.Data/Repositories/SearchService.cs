@@ -22,7 +22,7 @@ public sealed class SearchService(IDbContextFactory<CliplyDbContext> contextFact
     private static readonly string[] FtsColumns = ["Title", "Body", "Description", "Tags"];
     private bool? _usesTrigram;
 
-    public async Task<IReadOnlyList<Snippet>> SearchAsync(string? queryText, int limit = 30, CancellationToken cancellationToken = default)
+    public async Task<IReadOnlyList<Snippet>> SearchAsync(string? queryText, int limit = ISearchService.DefaultLimit, CancellationToken cancellationToken = default)
     {
         var query = SearchQueryParser.Parse(queryText);
         await using var context = await contextFactory.CreateDbContextAsync(cancellationToken);
