@@ -196,8 +196,8 @@ public partial class App : Application
     {
         services.AddCliplyData(AppConstants.DatabasePath, AppConstants.BackupDirectory);
 
-        services.AddSingleton<ISettingsService>(_ =>
-            new SettingsService(AppConstants.SettingsPath, _.GetRequiredService<ILogger<SettingsService>>()));
+        services.AddSingleton<ISettingsService>(provider =>
+            new SettingsService(AppConstants.SettingsPath, provider.GetRequiredService<ILogger<SettingsService>>()));
         services.AddSingleton<ThemeService>();
         services.AddSingleton<StartupRegistration>();
         services.AddSingleton<SettingsApplier>();

@@ -38,7 +38,7 @@ public sealed class ThemeService
     {
         // A comma-separated family list: WPF looks up glyphs missing from the chosen font in
         // Malgun Gothic.
-        Application.Current.Resources["BodyFontFamily"] = new System.Windows.Media.FontFamily(fontName + ", Malgun Gothic");
+        Application.Current.Resources["BodyFontFamily"] = new FontFamily(fontName + ", Malgun Gothic");
     }
 
     /// <summary>창 타이틀바를 테마에 맞게 조정합니다(DWM 다크 모드).</summary>

@@ -543,8 +543,7 @@ public partial class ManagerViewModel : ObservableObject
 
         // Re-select the snippet being edited. If the current filter hides it, the selection
         // becomes null but the editor keeps its contents.
-        var id = EditingId;
-        SetSelectedSilently(id is { } editing ? Items.FirstOrDefault(i => i.Id == editing) : null);
+        SetSelectedSilently(EditingId is { } editing ? Items.FirstOrDefault(i => i.Id == editing) : null);
     }
 
     private async Task ReloadTagsAsync()

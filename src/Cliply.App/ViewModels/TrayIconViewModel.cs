@@ -28,7 +28,7 @@ public partial class TrayIconViewModel : ObservableObject
     {
         // A null gesture shows only the app name; otherwise the gesture is appended in
         // parentheses.
-        ToolTipText = gesture is { } g ? $"{"Cliply"} ({g})" : "Cliply";
+        ToolTipText = gesture is { } g ? $"Cliply ({g})" : "Cliply";
         // This is an empty string, not null, when there is no gesture.
         QuickSearchGesture = gesture?.ToString() ?? string.Empty;
     }

@@ -159,7 +159,7 @@ public partial class ManagerWindow : Window
         }
     }
 
-    private void TagInputBox_PreviewTextInput(object sender, System.Windows.Input.TextCompositionEventArgs e)
+    private void TagInputBox_PreviewTextInput(object sender, TextCompositionEventArgs e)
     {
         if (e.Text == ",")
         {

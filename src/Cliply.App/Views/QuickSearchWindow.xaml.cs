@@ -187,7 +187,7 @@ public partial class QuickSearchWindow : Window
     private void ResultList_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
     {
         if (ResultList.ContainerFromElement((DependencyObject)e.OriginalSource) is not System.Windows.Controls.ListBoxItem container
-            || container.DataContext is not ViewModels.SnippetListItemViewModel item)
+            || container.DataContext is not SnippetListItemViewModel item)
         {
             return;
         }

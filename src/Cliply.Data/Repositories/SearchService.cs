@@ -29,13 +29,11 @@ public sealed class SearchService(IDbContextFactory<CliplyDbContext> contextFact
 
         // Ob der Index trigram-tokenisiert ist, wird einmal abgefragt und danach zwischengespeichert, damit nicht
         // jede Suche den Katalog abfragt.
-        IReadOnlyList<Guid> ids;
-
         // Only the first search on this instance queries the index type; later searches reuse the
         // cached flag.
         _usesTrigram ??= await FtsInitializer.UsesTrigramAsync(context, cancellationToken);
 
-        ids = await FindIdsAsync(context, query, limit, _usesTrigram.Value, cancellationToken);
+        var ids = await FindIdsAsync(context, query, limit, _usesTrigram.Value, cancellationToken);
         if (ids.Count == 0)
         {
             return [];
