@@ -48,7 +48,7 @@ public partial class ManagerViewModel : ObservableObject
         _logger = logger;
 
         EditorTags.CollectionChanged += OnEditorTagsChanged;
-        Localizer.LanguageChanged += OnLanguageChanged;
+        Localizer.LanguageChanged += OnUiLanguageChanged;
     }
 
     /// <summary>윈도우가 포커스를 줄 컨트롤 식별자("Search" | "Title" | "Body").</summary>
@@ -575,7 +575,7 @@ public partial class ManagerViewModel : ObservableObject
     /// Runs when the UI language changes, not the snippet's Language property. It rebuilds the
     /// localized header, the info line and the list.
     /// </summary>
-    private void OnLanguageChanged()
+    private void OnUiLanguageChanged()
     {
         OnPropertyChanged(nameof(EditorHeader));
         SetInfo(_infoSnippet);

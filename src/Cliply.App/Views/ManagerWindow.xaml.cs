@@ -10,7 +10,7 @@ namespace Cliply.App.Views;
 public partial class ManagerWindow : Window
 {
     private readonly ManagerViewModel _viewModel;
-    private bool _closingConfirmed;
+    private bool _confirmingClose;
 
     public ManagerWindow(ManagerViewModel viewModel, ThemeService theme)
     {
@@ -82,7 +82,7 @@ public partial class ManagerWindow : Window
         // Outside shutdown the close is always cancelled and the singleton window is hidden for
         // reuse. The flag stops a second prompt while one is pending.
         e.Cancel = true;
-        if (!_closingConfirmed)
+        if (!_confirmingClose)
         {
             _ = HideAfterConfirmAsync();
         }
@@ -90,7 +90,7 @@ public partial class ManagerWindow : Window
 
     private async Task HideAfterConfirmAsync()
     {
-        _closingConfirmed = true;
+        _confirmingClose = true;
         try
         {
             if (await _viewModel.ConfirmLeaveAsync())
@@ -101,7 +101,7 @@ public partial class ManagerWindow : Window
         finally
         {
             // The flag is reset even when the user declines, so the next close asks again.
-            _closingConfirmed = false;
+            _confirmingClose = false;
         }
     }
 

@@ -99,12 +99,12 @@ public sealed class SearchService(IDbContextFactory<CliplyDbContext> contextFact
             sql.Append(" AND SnippetsFts MATCH ").Append(Param(BuildMatchExpression(ftsTerms, usesTrigram)));
         }
 
-        var shortTermPredicates = shortTerms
+        var shortTermParameters = shortTerms
             .Select(Like)
             .ToList();
         // Each short term adds its own AND group, so every short term must occur in at least one
         // FTS column.
-        foreach (var param in shortTermPredicates)
+        foreach (var param in shortTermParameters)
         {
             var columns = FtsColumns.Select(c => $"SnippetsFts.{c} LIKE {param} ESCAPE '\\'");
             sql.Append(" AND (").Append(string.Join(" OR ", columns)).Append(')');
@@ -138,9 +138,9 @@ public sealed class SearchService(IDbContextFactory<CliplyDbContext> contextFact
                 // hits first.
                 sql.Append(", ").Append(Bm25);
             }
-            if (shortTermPredicates.Count > 0)
+            if (shortTermParameters.Count > 0)
             {
-                var titleConditions = shortTermPredicates.Select(p => $"(SnippetsFts.Title LIKE {p} ESCAPE '\\')");
+                var titleConditions = shortTermParameters.Select(p => $"(SnippetsFts.Title LIKE {p} ESCAPE '\\')");
                 // Each LIKE yields 0 or 1, so the sum counts short terms found in the title; two
                 // short terms both in the title give 2 and rank above one.
                 sql.Append(", (").Append(string.Join(" + ", titleConditions)).Append(") DESC");
